@@ -32,6 +32,18 @@ namespace KansokuMailSnd1
 		// ヘルプファイル名
 		public static string HelpFile;
 
+		// 送信管理ファイル名
+		public static string DaySetFile;
+
+		// 集計メールのレポート設定(未設定の場合は集計メールを送信しない)
+		public static string SendExcelSheetName;
+		public static string ReportManagementDir;
+		public static string ReportSetName;
+		public static string SentCountCell;
+		public static string SentCountDayCell;
+		public static string SentCountCell2;
+		public static string SentCountCell3;
+
 		/// <summary>
 		/// コンストラクタ
 		/// </summary>
@@ -61,6 +73,9 @@ namespace KansokuMailSnd1
 
 			// ヘルプファイル名
 			HelpFile = AppPath + "KansokuMailSnd_Hlp.chm";
+
+			// 送信管理ファイル名
+			DaySetFile = AppPath + "dayset.xml";
 		}
 
 		/// <summary>
@@ -73,10 +88,10 @@ namespace KansokuMailSnd1
 			
 			strTemp = info.DirectoryName;
 			
-			// \ が最後に付いていない場合は付加する
-			if(strTemp.Substring(strTemp.Length - 1, 1) != "\\")
+			// フォルダ区切り文字が最後に付いていない場合は付加する
+			if(strTemp.Substring(strTemp.Length - 1, 1) != Path.DirectorySeparatorChar.ToString())
 			{
-				strTemp = strTemp + "\\";
+				strTemp = strTemp + Path.DirectorySeparatorChar;
 			}
 		
 			return strTemp;

@@ -10,31 +10,10 @@ namespace KansokuMailSnd1
     /// <summary>
     /// 共通鍵暗号方式(Rijndael (AES) アルゴリズム) を使用して暗号化/復号化を行うクラスです。
     /// </summary>
-    public class CryptoClass
+    public partial class CryptoClass
     {
 
-        #region コンストラクタ
-
-        /// <summary>
-        /// クラスのインスタンスを初期化します。
-        /// </summary>
-        public CryptoClass()
-        {
-        }
-
-        #endregion
-
         #region 暗号化処理
-
-        /// <summary>
-        /// 文字列を共通鍵暗号方式で暗号化します。
-        /// </summary>
-        /// <param name="plainText">暗号化対象の文字列。</param>
-        /// <returns>Base64 形式で暗号化結果を返します。</returns>
-        public static string EncryptString(string plainText)
-        {
-            return Convert.ToBase64String(CryptoClass.Encrypt(plainText));
-        }
 
         /// <summary>
         /// 文字列を共通鍵暗号方式で暗号化します。
@@ -90,16 +69,6 @@ namespace KansokuMailSnd1
         #endregion
 
         #region 復号化処理
-
-        /// <summary>
-        /// 共通鍵暗号方式で暗号化された文字列を復号化します。
-        /// </summary>
-        /// <param name="cryptText">Base64 形式の暗号文。</param>
-        /// <returns>復号化された文字列。</returns>
-        public static string DecryptString(string cryptText)
-        {
-            return CryptoClass.Decrypt(Convert.FromBase64String(cryptText));
-        }
 
         /// <summary>
         /// 共通鍵暗号方式で暗号化された文字列を復号化します。

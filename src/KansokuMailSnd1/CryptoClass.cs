@@ -231,5 +231,22 @@ namespace KansokuMailSnd1
 			return strResult;
 		}
 
+		/// <summary>
+		/// バイト配列を指定した長さに合わせる
+		/// 長いキーは余った部分を先頭から XOR で折り返して、全てのバイトを反映する
+		/// </summary>
+		/// <param name="bytes">元のバイト配列</param>
+		/// <param name="newSize">新しい長さ</param>
+		/// <returns>指定した長さのバイト配列</returns>
+		private static byte[] ResizeBytesArray(byte[] bytes, int newSize)
+		{
+			byte[] newBytes = new byte[newSize];
+			for(int i = 0; i < bytes.Length; i++)
+			{
+				newBytes[i % newSize] ^= bytes[i];
+			}
+			return newBytes;
+		}
+
 	}
 }

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections;
-using Excel=Microsoft.Office.Interop.Excel;
 
 namespace KansokuMailSnd1
 {

@@ -34,7 +34,7 @@ namespace KansokuMailSnd1
         public SendSettingClass sendsetting
         {
             get { return m_sendsetting; }
-            set { m_sendsetting = value; }
+            set { m_sendsetting = value; sendmail.sendsettings = value; }
         }
 
         public MailManage()

@@ -443,6 +443,32 @@ namespace Alleza.Mail
 
 		#endregion
 
+		#region public ConvertToHeaders メソッド
+
+		/// <summary>
+		/// ヘッダー部の文字列を、折り返しを１行に戻したヘッダーの配列に変換します。
+		/// </summary>
+		/// <param name="srcText">ヘッダー部の文字列</param>
+		/// <returns>"名前: 値" の配列(出現順、空の要素なし)</returns>
+		public string[] ConvertToHeaders( string srcText )
+		{
+			string[] lines = ConvertToSingleLineHeader( srcText ).Split( new string[]{ CRLF }, StringSplitOptions.None );
+
+			string[] retHeaders = new string[ 0 ];
+			for( int count = 0; count < lines.Length; count++ )
+			{
+				if( lines[ count ].Trim() != "" )
+				{
+					retHeaders = AstArray.ConvertArrayLength( retHeaders, retHeaders.Length + 1 );
+					retHeaders[ retHeaders.Length - 1 ] = lines[ count ];
+				}
+			}
+
+			return retHeaders;
+		}
+
+		#endregion
+
 		#region public ConvertHtmlToNormalText メソッド
 
 		/// <summary>
