@@ -88,7 +88,7 @@ namespace Alleza.Mail
 		public string GetParameterValue( string header, string parameterName )
 		{
 			string pattern =
-				"(?i)" + parameterName + @"\s*=\s*\S+";
+				"(?i)" + parameterName + @"\s*=\s*(""[^""]*""|[^;\s]+)";
 			Regex re = new Regex( pattern );
 			Match m = re.Match( header );
 			string retParaValue = "";
@@ -97,10 +97,8 @@ namespace Alleza.Mail
 			{
 				try
 				{
-					string srcText = m.Value;
-					// Only the text after the first equals sign is kept; a value that itself
-					// contains '=' is cut there.
-					string retText = srcText.Split( '=' )[ 1 ];
+					// The value is the quoted string, or the text up to the ';' that ends it.
+					string retText = m.Groups[ 1 ].Value;
 					retText = retText.Trim();
 					retText = retText.Replace( "\"", "" );
 
@@ -272,9 +270,11 @@ namespace Alleza.Mail
 				string str = mCol[ count ].Value;
 					str = str.Replace( "<", lsqbracket );
 					str = str.Replace( ">", rsqbracket );
-				// This assumes the nth quoted match lies in the nth comma-separated entry; with
-				// several quoted pieces in one entry the indexes no longer line up.
-				addressComments[ count ] = addressComments[ count ].Replace( mCol[ count ].Value, str );
+				// The piece is masked in whichever comma-separated entry holds it.
+				for( int entry = 0; entry < addressComments.Length; entry++ )
+				{
+					addressComments[ entry ] = addressComments[ entry ].Replace( mCol[ count ].Value, str );
+				}
 			}
 
 			for( int count = 0; count < addressComments.Length; count++ )

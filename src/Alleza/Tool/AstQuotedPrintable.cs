@@ -216,12 +216,13 @@ namespace Alleza.Tool
 		public byte[] DecodeToBytes(string srcText)
 		{
 			string strSrc = srcText;
-			byte[] bytesDst = new byte[srcText.Length];
 			int intDst = 0;
 
 			strSrc = strSrc.Replace(CRLF, "\r");	// CR+LF―>CR へ
 			strSrc = strSrc.Replace("\n", "\r");	// LF―>CR へ
 			strSrc = strSrc.Replace("=\r", "");		// ソフト改行を削除
+			strSrc = strSrc.Replace("\r", CRLF);	// 残った改行を CR+LF へ戻す
+			byte[] bytesDst = new byte[strSrc.Length];
 
 			int intPos = 0;
 			while (intPos < strSrc.Length)
