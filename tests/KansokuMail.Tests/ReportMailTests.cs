@@ -1,0 +1,120 @@
+using System;
+using System.Drawing;
+using System.IO;
+using ClosedXML.Excel;
+using KansokuMailSnd1;
+using Xunit;
+
+namespace KansokuMail.Tests
+{
+	public class ReportMailTests : IDisposable
+	{
+		private readonly string dir = Path.Combine(Path.GetTempPath(), "report-" + Guid.NewGuid().ToString("N"));
+		private readonly string book;
+
+		public ReportMailTests()
+		{
+			new CommonClass();
+			Directory.CreateDirectory(dir);
+			book = Path.Combine(dir, "report.xlsx");
+			using (XLWorkbook wb = new XLWorkbook())
+			{
+				IXLWorksheet ws = wb.AddWorksheet("send");
+				// records: day, name, count
+				object[,] rows = { { 1, "a", 10.4 }, { 1, "b", 3 }, { 2, "c", 7 } };
+				for (int r = 0; r < 3; r++)
+					for (int c = 0; c < 3; c++)
+						ws.Cell(r + 1, c + 1).Value = rows[r, c];
+				ws.Cell("H1").Value = 0;
+				ws.Cell("H2").Value = 0;
+				ws.Cell("H3").FormulaA1 = "H1*100+H2";
+				wb.SaveAs(book);
+			}
+			CommonClass.ReportSetName = book;
+			CommonClass.SendExcelSheetName = "send";
+		}
+
+		public void Dispose()
+		{
+			CommonClass.ReportSetName = null;
+			CommonClass.SendExcelSheetName = null;
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void ExcelWritesCellsAndReadsFormulaWithoutSaving()
+		{
+			ExcelConClass econ = new ExcelConClass();
+			econ.OpenExists(book);
+			econ.SelectSheet("send");
+			econ.SelectCell("H1");
+			econ.InputExcel("12");
+			econ.SelectCell("H2");
+			econ.InputExcel("5");
+			econ.SelectCell("H3");
+			Assert.Equal("1205", econ.InputExcel());
+			econ.Close();
+
+			using (XLWorkbook wb = new XLWorkbook(book))
+				Assert.Equal(0, wb.Worksheet("send").Cell("H1").GetDouble());
+		}
+
+		[Fact]
+		public void ListOfRecordsBecomesBmpWithOneRowPerRecord()
+		{
+			ListCreate list = new ListCreate();
+			list.SetKIindex(0);
+			list.SetIndex(2026, 12);
+			Assert.True(list.GetList(0, 3));
+			list.CreateList(3, "0", null);
+			string bmpFile = Path.Combine(dir, "list.bmp");
+			list.bmpoutPut(bmpFile);
+
+			using (Bitmap bmp = new Bitmap(bmpFile))
+			{
+				Assert.Equal(3 * 80, bmp.Width);
+				Assert.Equal(3 * 20, bmp.Height);
+				// day 1 rows share a shade, day 2 differs from them
+				Color day1 = bmp.GetPixel(200, 5);
+				Assert.Equal(day1, bmp.GetPixel(200, 25));
+				Assert.NotEqual(day1, bmp.GetPixel(200, 45));
+			}
+
+			list.CreateList();
+			Assert.Equal(2, list.MyMaxPage);	// days 1 to 2
+
+			CommonClass.SendExcelSheetName = "missing";
+			Assert.False(list.GetList(0, 3));
+		}
+
+		[Fact]
+		public void SendNeedsSendSettingsAndReportLayout()
+		{
+			SendMailClass send = new SendMailClass();
+			Assert.False(send.Send(2026, 12, 1));
+
+			send.sendsettings = new SendSettingClass { ToAddress = "to@example.com", SendId = "me@example.com" };
+			CommonClass.SendExcelSheetName = null;
+			Assert.False(send.Send(2026, 12, 1));
+		}
+
+		[Fact]
+		public void MailManageWritesAndReadsItsDayTable()
+		{
+			File.Delete(CommonClass.DaySetFile);
+			MailManage manage = new MailManage { dayint = 20261213 };
+			Assert.Null(manage.DayTable_Read());
+
+			manage.DayTable_Write(true, false);
+			DayTable dt = manage.DayTable_Read();
+			Assert.Equal(20261213, dt.dayint);
+			Assert.True(dt.isSent(true));
+			Assert.False(dt.isSent(false));
+
+			// nothing to send without send settings
+			manage.doManageeSend();
+			Assert.Equal(20261213, manage.DayTable_Read().dayint);
+			File.Delete(CommonClass.DaySetFile);
+		}
+	}
+}
