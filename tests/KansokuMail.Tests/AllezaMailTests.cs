@@ -116,6 +116,7 @@ namespace KansokuMail.Tests
 				Assert.True(smtp.Connect());
 				Assert.True(smtp.SendMessage(writer.GetMessage()));
 				Assert.True(smtp.Close());
+				server.WaitForSessions(1);
 
 				Assert.Equal(new[] { "HELO 127.0.0.1", "MAIL FROM:<me@example.com>", "RCPT TO:<to@example.com>",
 					"RCPT TO:<cc@example.com>", "RCPT TO:<hidden@example.com>", "DATA" }, server.Commands.GetRange(0, 6));
@@ -141,6 +142,7 @@ namespace KansokuMail.Tests
 				Assert.Equal("Subject: first\r\n\r\none", pop.ReceiveMessage(1));
 				Assert.Equal("テスト", new AstMailMessageReader(pop.ReceiveMessage(2)).MessageHeader.Subject);
 				Assert.True(pop.Close());
+				server.WaitForSessions(1);
 
 				Assert.Equal(new[] { "USER user", "PASS secret" }, server.Commands.GetRange(0, 2));
 				Assert.Contains("DELE 2", server.Commands);
@@ -159,6 +161,7 @@ namespace KansokuMail.Tests
 				server.Mailbox.Add("Subject: kept\r\n\r\nx");
 				Assert.Equal("Subject: kept\r\n\r\nx", pop.ReceiveMessage(1));
 				pop.Close();
+				server.WaitForSessions(1);
 				Assert.DoesNotContain("DELE 1", server.Commands);
 				Assert.Single(server.Mailbox);
 			}

@@ -17,6 +17,7 @@ namespace KansokuMail.Tests.Helpers
 		private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		private readonly Thread thread;
 		public readonly List<string> Commands = new List<string>();
+		private int sessions;
 
 		protected FakeServer()
 		{
@@ -41,11 +42,19 @@ namespace KansokuMail.Tests.Helpers
 						StreamWriter writer = new StreamWriter(ns, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
 						try { Serve(reader, writer); }
 						catch (IOException) { }
+						Interlocked.Increment(ref sessions);
 					}
 				}
 			}
 			catch (SocketException) { }
 			catch (ObjectDisposedException) { }
+		}
+
+		/// <summary>Waits until count client sessions have ended (the clients don't wait for them).</summary>
+		public void WaitForSessions(int count)
+		{
+			for (int i = 0; i < 100 && Volatile.Read(ref sessions) < count; i++)
+				Thread.Sleep(50);
 		}
 
 		protected string ReadCommand(StreamReader reader)
@@ -106,7 +115,7 @@ namespace KansokuMail.Tests.Helpers
 
 		protected override void Serve(StreamReader reader, StreamWriter writer)
 		{
-			writer.WriteLine("+OK ready");
+			Reply(writer, "+OK ready");
 			List<int> deleted = new List<int>();
 			string line;
 			while ((line = ReadCommand(reader)) != null)
@@ -118,40 +127,46 @@ namespace KansokuMail.Tests.Helpers
 				switch (verb)
 				{
 					case "STAT":
-						writer.WriteLine("+OK " + Mailbox.Count + " " + TotalSize());
+						Reply(writer, "+OK " + Mailbox.Count + " " + TotalSize());
 						break;
 					case "LIST":
 						if (n > 0)
 						{
-							writer.WriteLine("+OK " + n + " " + Mailbox[n - 1].Length);
+							Reply(writer, "+OK " + n + " " + Mailbox[n - 1].Length);
 							break;
 						}
-						writer.WriteLine("+OK " + Mailbox.Count + " messages");
+						Reply(writer, "+OK " + Mailbox.Count + " messages");
 						for (int i = 0; i < Mailbox.Count; i++)
-							writer.WriteLine((i + 1) + " " + Mailbox[i].Length);
-						writer.WriteLine(".");
+							Reply(writer, (i + 1) + " " + Mailbox[i].Length);
+						Reply(writer, ".");
 						break;
 					case "RETR":
-						writer.WriteLine("+OK " + Mailbox[n - 1].Length + " octets");
-						writer.Write(Mailbox[n - 1].Replace("\r\n.", "\r\n.."));
-						writer.WriteLine();
-						writer.WriteLine(".");
+						Reply(writer, "+OK " + Mailbox[n - 1].Length + " octets");
+						Reply(writer, Mailbox[n - 1].Replace("\r\n.", "\r\n.."));
+						Reply(writer, ".");
 						break;
 					case "DELE":
 						deleted.Add(n - 1);
-						writer.WriteLine("+OK deleted");
+						Reply(writer, "+OK deleted");
 						break;
 					case "QUIT":
 						deleted.Sort();
 						for (int i = deleted.Count - 1; i >= 0; i--)
 							Mailbox.RemoveAt(deleted[i]);
-						writer.WriteLine("+OK bye");
+						Reply(writer, "+OK bye");
 						return;
 					default:
-						writer.WriteLine("+OK");
+						Reply(writer, "+OK");
 						break;
 				}
 			}
+		}
+
+		// POP before SMTP sends USER and PASS and closes without reading: a reply may fail
+		private static void Reply(StreamWriter writer, string line)
+		{
+			try { writer.WriteLine(line); }
+			catch (IOException) { }
 		}
 
 		private int TotalSize()

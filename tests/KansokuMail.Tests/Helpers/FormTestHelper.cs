@@ -35,24 +35,38 @@ namespace KansokuMail.Tests.Helpers
 		}
 
 		/// <summary>
-		/// Runs action while a timer closes every window opened after it started (message
-		/// boxes, dialogs), and returns the titles and texts of those windows.
+		/// Runs action while a timer closes every window opened after it started, and returns
+		/// "caption|text" of each: the message of a message box, the control texts of others.
 		/// </summary>
 		public static List<string> CloseModals(Action action)
 		{
-			HashSet<Form> before = new HashSet<Form>();
-			foreach (Form f in Application.OpenForms) before.Add(f);
+			return HandleModals(action, null);
+		}
+
+		/// <summary>
+		/// Like CloseModals, but hands each new window that is not a message box to onDialog
+		/// (which fills it in and clicks its button) instead of closing it.
+		/// </summary>
+		public static List<string> HandleModals(Action action, Action<Form> onDialog)
+		{
+			HashSet<Form> handled = new HashSet<Form>();
+			foreach (Form f in Application.OpenForms) handled.Add(f);
 			List<string> seen = new List<string>();
-			Timer timer = new Timer { Interval = 300 };
+			Timer timer = new Timer { Interval = 200 };
 			timer.Tick += delegate
 			{
 				List<Form> open = new List<Form>();
 				foreach (Form f in Application.OpenForms) open.Add(f);
 				foreach (Form f in open)
 				{
-					if (before.Contains(f) || !f.Visible) continue;
-					seen.Add(f.Text + "|" + TextOf(f));
-					f.Close();
+					if (handled.Contains(f) || !f.Visible) continue;
+					handled.Add(f);
+					FieldInfo message = f.GetType().GetField("msgbox_text", Any);
+					seen.Add(f.Text + "|" + (message != null ? (string)message.GetValue(f) : TextOf(f)));
+					// the dialog is filled in from its own message loop, so that this timer still
+					// closes the message boxes that its buttons open
+					if (message == null && onDialog != null) f.BeginInvoke(new Action(() => onDialog(f)));
+					else f.Close();
 				}
 			};
 			timer.Start();
