@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using ClosedXML.Excel;
 using KansokuMailSnd1;
+using KansokuMail.Tests.Helpers;
 using Xunit;
 
 namespace KansokuMail.Tests
@@ -28,6 +30,8 @@ namespace KansokuMail.Tests
 				ws.Cell("H1").Value = 0;
 				ws.Cell("H2").Value = 0;
 				ws.Cell("H3").FormulaA1 = "H1*100+H2";
+				ws.Cell("H4").Value = 40;
+				ws.Cell("H5").FormulaA1 = "COUNTA(A1:A10)";
 				wb.SaveAs(book);
 			}
 			CommonClass.ReportSetName = book;
@@ -36,6 +40,7 @@ namespace KansokuMail.Tests
 
 		public void Dispose()
 		{
+			CommonClass.ReportManagementDir = null;
 			CommonClass.ReportSetName = null;
 			CommonClass.SendExcelSheetName = null;
 			Directory.Delete(dir, true);
@@ -96,6 +101,40 @@ namespace KansokuMail.Tests
 			send.sendsettings = new SendSettingClass { ToAddress = "to@example.com", SendId = "me@example.com" };
 			CommonClass.SendExcelSheetName = null;
 			Assert.False(send.Send(2026, 12, 1));
+		}
+
+		[Fact]
+		public void MailManageHandsItsSettingsOnAndSendsTheDaysList()
+		{
+			DateTime now = DateTime.Now;
+			CommonClass.ReportManagementDir = dir;
+			CommonClass.SentCountCell = "H1";
+			CommonClass.SentCountDayCell = "H2";
+			CommonClass.SentCountCell2 = "H4";
+			CommonClass.SentCountCell3 = "H5";
+			string month = Path.Combine(dir, now.Year + "年" + now.Month + "月度");
+			Directory.CreateDirectory(month);
+			using (Bitmap layout = new Bitmap(4, 4))
+			{
+				layout.Save(Path.Combine(month, now.Day.ToString("D2") + ".bmp"));
+				// the images of an earlier send, which Send reads before it draws the new ones
+				layout.Save(Path.Combine(Application.StartupPath, "firstmail-temp.bmp"));
+				layout.Save(Path.Combine(Application.StartupPath, "nextmail-temp.bmp"));
+			}
+			File.Delete(CommonClass.DaySetFile);
+
+			MailManage manage = new MailManage();
+			manage.sendsetting = new SendSettingClass { ToAddress = "to@example.com", SendId = "me@example.com", SendPass = "pw" };
+			var seen = FormTestHelper.CloseModals(manage.doManageeSend);
+
+			// the list was drawn and the mail went to the SSL sender, which has no server here
+			Assert.Equal(new[] { "観測メール-送信|送信に失敗しました、QMを呼んでください" }, seen);
+			using (Bitmap sent = new Bitmap(Path.Combine(Application.StartupPath, "firstmail-temp.bmp")))
+				Assert.Equal(3 * 20, sent.Height);
+			Assert.NotNull(manage.DayTable_Read());
+			File.Delete(Path.Combine(Application.StartupPath, "firstmail-temp.bmp"));
+			File.Delete(Path.Combine(Application.StartupPath, "nextmail-temp.bmp"));
+			File.Delete(CommonClass.DaySetFile);
 		}
 
 		[Fact]
