@@ -30,20 +30,10 @@ namespace KansokuMailSnd1
                 return false;
 
             ImageAttachment ia = new ImageAttachment(Application.StartupPath + @"/firstmail-temp.bmp");
-            if (ia.imageStream == null)
-                return false;
-
             ImageAttachment iaNEW = new ImageAttachment(Application.StartupPath + @"/nextmail-temp.bmp");
 
-            LinkedResource img = new LinkedResource(ia.imageStream, ia.type);
-            img.ContentId = "myImage";
-            LinkedResource imgNEW = new LinkedResource(iaNEW.imageStream, iaNEW.type);
-            imgNEW.ContentId = "myImage";
-
             AlternateView av = AlternateView.CreateAlternateViewFromString(ia.htmlBody, null, "text/html");
-            av.LinkedResources.Add(img);
             AlternateView avNEW = AlternateView.CreateAlternateViewFromString(iaNEW.htmlBody, null, "text/html");
-            avNEW.LinkedResources.Add(imgNEW);
 
             MailMessage mail1 = new MailMessage();
             mail1.Subject			= m_day.ToString() + "日送信分";
@@ -80,12 +70,16 @@ namespace KansokuMailSnd1
                     DividePage(n, max, out start, out end);
 
                     CreatePage(0, start[0], end[0], ia.bmpmain);
+                    if (!LinkImage(ia, av))
+                        return false;
                     SendMail smail = new SendMail();
                     smail.Send(mail1, smtpUserInfo);
 
                     if (start.Count == 2)
                     {
                         CreatePage(1, start[1], end[1], iaNEW.bmpmain);
+                        if (!LinkImage(iaNEW, avNEW))
+                            return false;
                         SendMail smail2 = new SendMail();
                         smail2.Send(mail2, smtpUserInfo);
                     }
@@ -93,6 +87,8 @@ namespace KansokuMailSnd1
                 else
                 {
                     CreatePage(0, 0, n, ia.bmpmain);
+                    if (!LinkImage(ia, av))
+                        return false;
 
                     SendMail smail = new SendMail();
                     smail.Send(mail1, smtpUserInfo);
@@ -103,6 +99,16 @@ namespace KansokuMailSnd1
             {
                 return false;
             }
+        }
+        //描いたページの画像をメールに付ける
+        private bool LinkImage(ImageAttachment ia, AlternateView av)
+        {
+            if (ia.imageStream == null)
+                return false;
+            LinkedResource img = new LinkedResource(ia.imageStream, ia.type);
+            img.ContentId = "myImage";
+            av.LinkedResources.Add(img);
+            return true;
         }
         private Bitmap GetSendExcelImage(int year, int month, int day)
         {

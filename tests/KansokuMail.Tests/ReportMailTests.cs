@@ -104,7 +104,7 @@ namespace KansokuMail.Tests
 		}
 
 		[Fact]
-		public void MailManageHandsItsSettingsOnAndSendsTheDaysList()
+		public void MailManageDrawsThisRunsListAndSendsIt()
 		{
 			DateTime now = DateTime.Now;
 			CommonClass.ReportManagementDir = dir;
@@ -115,25 +115,33 @@ namespace KansokuMail.Tests
 			string month = Path.Combine(dir, now.Year + "年" + now.Month + "月度");
 			Directory.CreateDirectory(month);
 			using (Bitmap layout = new Bitmap(4, 4))
-			{
 				layout.Save(Path.Combine(month, now.Day.ToString("D2") + ".bmp"));
-				// the images of an earlier send, which Send reads before it draws the new ones
-				layout.Save(Path.Combine(Application.StartupPath, "firstmail-temp.bmp"));
-				layout.Save(Path.Combine(Application.StartupPath, "nextmail-temp.bmp"));
-			}
+			string first = Path.Combine(Application.StartupPath, "firstmail-temp.bmp");
+			File.Delete(first);
+			File.Delete(Path.Combine(Application.StartupPath, "nextmail-temp.bmp"));
 			File.Delete(CommonClass.DaySetFile);
 
 			MailManage manage = new MailManage();
 			manage.sendsetting = new SendSettingClass { ToAddress = "to@example.com", SendId = "me@example.com", SendPass = "pw" };
 			var seen = FormTestHelper.CloseModals(manage.doManageeSend);
 
-			// the list was drawn and the mail went to the SSL sender, which has no server here
+			// this run's list was drawn and the mail went to the SSL sender, which has no server here
 			Assert.Equal(new[] { "観測メール-送信|送信に失敗しました、QMを呼んでください" }, seen);
-			using (Bitmap sent = new Bitmap(Path.Combine(Application.StartupPath, "firstmail-temp.bmp")))
+			using (Bitmap sent = new Bitmap(first))
 				Assert.Equal(3 * 20, sent.Height);
 			Assert.NotNull(manage.DayTable_Read());
-			File.Delete(Path.Combine(Application.StartupPath, "firstmail-temp.bmp"));
-			File.Delete(Path.Combine(Application.StartupPath, "nextmail-temp.bmp"));
+
+			// a later run draws its own records, not the earlier ones
+			using (XLWorkbook wb = new XLWorkbook(book))
+			{
+				wb.Worksheet("send").Range("A3:C3").Clear();
+				wb.Save();
+			}
+			File.Delete(CommonClass.DaySetFile);
+			FormTestHelper.CloseModals(manage.doManageeSend);
+			using (Bitmap sent = new Bitmap(first))
+				Assert.Equal(2 * 20, sent.Height);
+			File.Delete(first);
 			File.Delete(CommonClass.DaySetFile);
 		}
 
