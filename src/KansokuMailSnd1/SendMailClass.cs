@@ -103,9 +103,10 @@ namespace KansokuMailSnd1
         //描いたページの画像をメールに付ける
         private bool LinkImage(ImageAttachment ia, AlternateView av)
         {
-            if (ia.imageStream == null)
+            System.IO.Stream stream = ia.imageStream;
+            if (stream == null)
                 return false;
-            LinkedResource img = new LinkedResource(ia.imageStream, ia.type);
+            LinkedResource img = new LinkedResource(stream, ia.type);
             img.ContentId = "myImage";
             av.LinkedResources.Add(img);
             return true;
