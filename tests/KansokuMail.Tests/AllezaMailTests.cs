@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Alleza.Mail;
 using KansokuMail.Tests.Helpers;
 using Xunit;
@@ -66,6 +70,14 @@ namespace KansokuMail.Tests
 
 			// no blank line between header and body: nothing is analysed
 			Assert.Null(new AstMailMessageReader("Subject: x\r\n").MessageHeader);
+
+			// a first part with no header block is all body; a body may end on a bare boundary
+			AstMailMessageReader headerless = new AstMailMessageReader("Content-Type: multipart/mixed; boundary=b\r\n\r\n" +
+				"--b\r\nplain\r\n--b\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nsecond\r\n--b");
+			Assert.Equal(2, headerless.MessageBody.Parts.Length);
+			Assert.Equal("", headerless.MessageBody.Body);
+			Assert.Equal(Encoding.ASCII.GetBytes("plain"), headerless.MessageBody.BinaryValue);
+			Assert.Equal("second", headerless.MessageBody.Parts[1].PartBody.Body);
 		}
 
 		[Fact]
@@ -118,7 +130,7 @@ namespace KansokuMail.Tests
 				Assert.True(smtp.Close());
 				server.WaitForSessions(1);
 
-				Assert.Equal(new[] { "HELO 127.0.0.1", "MAIL FROM:<me@example.com>", "RCPT TO:<to@example.com>",
+				Assert.Equal(new[] { "HELO " + System.Net.Dns.GetHostName(), "MAIL FROM:<me@example.com>", "RCPT TO:<to@example.com>",
 					"RCPT TO:<cc@example.com>", "RCPT TO:<hidden@example.com>", "DATA" }, server.Commands.GetRange(0, 6));
 				string sent = server.Messages[0];
 				Assert.DoesNotContain("hidden@example.com", sent);
@@ -126,6 +138,45 @@ namespace KansokuMail.Tests
 				Assert.Equal("hello", new AstMailMessageReader(sent).MessageHeader.Subject);
 			}
 			Assert.False(new AstSMTP().Connect());
+		}
+
+		[Fact]
+		public void SmtpSendsNoTextWhenDataIsRefusedAndClosesAResetConnection()
+		{
+			AstMailMessageWriter writer = new AstMailMessageWriter();
+			writer.MessageHeader.From = "me@example.com";
+			writer.MessageHeader.To = "to@example.com";
+			writer.MessageHeader.Subject = "refused";
+			writer.MessageBody.Body = "body";
+			using (FakeSmtpServer server = new FakeSmtpServer { Reject = "DATA" })
+			{
+				AstSMTP smtp = new AstSMTP { Server = "127.0.0.1", Port = server.Port };
+				Assert.True(smtp.Connect());
+				Assert.False(smtp.SendMessage(writer.GetMessage()));
+				smtp.Close();
+				server.WaitForSessions(1);
+				Assert.Equal(new[] { "MAIL", "RCPT", "DATA", "QUIT" }, server.Commands.GetRange(1, server.Commands.Count - 1).ConvertAll(c => c.Split(' ')[0]));
+			}
+
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			AstSMTP reset = new AstSMTP { Server = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port };
+			Task serve = Task.Run(() =>
+			{
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					StreamReader reader = new StreamReader(client.GetStream());
+					client.GetStream().Write(Encoding.ASCII.GetBytes("220 hi\r\n"), 0, 8);
+					reader.ReadLine();
+					client.GetStream().Write(Encoding.ASCII.GetBytes("250 ok\r\n"), 0, 8);
+					client.LingerState = new LingerOption(true, 0);
+				}
+			});
+			Assert.True(reset.Connect());
+			serve.Wait();
+			listener.Stop();
+			Thread.Sleep(200);
+			Assert.False(reset.Close());
 		}
 
 		[Fact]
@@ -164,6 +215,22 @@ namespace KansokuMail.Tests
 				server.WaitForSessions(1);
 				Assert.DoesNotContain("DELE 1", server.Commands);
 				Assert.Single(server.Mailbox);
+			}
+		}
+
+		[Fact]
+		public void PopDecodesJapaneseAcrossReadsAndReturnsNothingForARefusedMessage()
+		{
+			string japanese = "";
+			for (int i = 0; i < 30; i++) japanese += "観測メールの送信テスト、";
+			using (FakePop3Server server = new FakePop3Server { ListedSize = 101 })
+			{
+				server.Mailbox.Add("Subject: jp\r\n\r\n" + Encoding.ASCII.GetString(Encoding.GetEncoding("iso-2022-jp").GetBytes(japanese)));
+				AstPOP pop = new AstPOP { Server = "127.0.0.1", Port = server.Port, Timeout = 3000 };
+				Assert.True(pop.Connect());
+				Assert.Equal("Subject: jp\r\n\r\n" + japanese, pop.ReceiveMessage(1));
+				Assert.Equal("", pop.ReceiveMessage(5));
+				Assert.True(pop.Close());
 			}
 		}
 	}

@@ -38,6 +38,7 @@ namespace KansokuMail.Tests
 			Assert.Equal("\"A\" (c) <a@b.com>", tool.ConvertToEncodedAddressText("\"A\" (c) <a@b.com>"));
 			Assert.Equal("a@b.com (" + tool.ConvertToEncodedHeader("名前") + ")", tool.ConvertToEncodedAddressText("a@b.com(名前)"));
 			Assert.Equal("名前 <a@b.com>", tool.ConvertToDecodedHeader(tool.ConvertToEncodedAddressText("名前 <a@b.com>")));
+			Assert.Equal("", tool.ConvertToEncodedAddressText(""));
 		}
 
 		[Fact]
@@ -103,6 +104,9 @@ namespace KansokuMail.Tests
 			combo.Text = "ban";
 			AstControlManager.SetComboBoxMatchingItem(combo);
 			Assert.Equal(1, combo.SelectedIndex);
+			ComboBox empty = new ComboBox();
+			AstControlManager.SetComboBoxMatchingItem(empty);
+			Assert.Equal(-1, empty.SelectedIndex);
 
 			using (Form owner = new Form { IsMdiContainer = true })
 			using (Form owned = new Form { Name = "child" })

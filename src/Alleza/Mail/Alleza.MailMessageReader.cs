@@ -690,7 +690,7 @@ namespace Alleza.Mail
                 int partCount = 0;
 
                 //  find boundary
-                for( int startPos = 0; startPos < srcText.Length; )
+                for( int startPos = 0; ; )
                 {
                     // The search resumes just past the previous boundary text, so each delimiter
                     // is counted once. Text before the first boundary (the preamble) and after the
@@ -826,10 +826,12 @@ namespace Alleza.Mail
                     string partHeader = "";
                     string partBody = "";
                     int pos = mstrSrcText.IndexOf( "\r\n\r\n" );
-                    // A part that has no blank line, or that starts with one, leaves PartHeader
-                    // and PartBody null.
+                    // A part that has no blank line, or that starts with one, has no header
+                    // block: its header is empty and all of its text is the body.
                     if( pos <= 0 )
                     {
+                        mclsPartHeader = new AstPartHeader( "" );
+                        mclsPartBody = new AstPartBody( mstrSrcText, "", "" );
                         return;
                     }
                     partHeader = mstrSrcText.Substring( 0, pos );

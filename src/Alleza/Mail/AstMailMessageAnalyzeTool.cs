@@ -253,7 +253,8 @@ namespace Alleza.Mail
 			Regex re;
 			MatchCollection mCol;
 
-			string[] addressComments = ConvertToAddressCommentArray( srcText );
+			// An empty string has no entries (ConvertToAddressCommentArray returns null for it).
+			string[] addressComments = ConvertToAddressCommentArray( srcText ) ?? new string[ 0 ];
 
 			// 引用符付分離
 			pattern = "\".*?\"|\\(.*?\\)";

@@ -769,10 +769,15 @@ namespace Alleza.Mail
 						fs = new FileStream( filePath, FileMode.Open, FileAccess.Read );
 						BinaryReader br = new BinaryReader( fs );
 						// The whole file is read into memory in one call, with its length cast to
-						// int.
-						b = br.ReadBytes( (int)fs.Length );
-
-						br.Close();
+						// int; the file is closed even when the read fails.
+						try
+						{
+							b = br.ReadBytes( (int)fs.Length );
+						}
+						finally
+						{
+							br.Close();
+						}
 					}
 					if( b != null )
 					{

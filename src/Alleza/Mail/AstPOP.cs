@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Security.Cryptography;
 using System.Net.Sockets;
 using System.Text;
@@ -155,10 +156,10 @@ namespace Alleza.Mail
 			bool ret = true;
 
 			// POP3 applies DELE marks only when the session ends with QUIT. The command is skipped
-			// when no stream exists.
-			SendCommand( "QUIT\r\n" );
+			// when no stream exists, and a failed QUIT still closes the client.
 			try
 			{
+				SendCommand( "QUIT\r\n" );
 				mTC.Close();
 			}
 			catch
@@ -362,7 +363,7 @@ namespace Alleza.Mail
 			{
 				return "";
 			}
-			string retMessage;
+			string retMessage = "";
 			int chunkSize = buffSize;
 			// The chunk size is kept between 1 and the socket receive buffer size. For example,
 			// 120 stays 120, and 0 becomes ReceiveBufferSize.
@@ -370,7 +371,9 @@ namespace Alleza.Mail
 			{
 				chunkSize = mTC.ReceiveBufferSize;
 			}
-			StringBuilder sb = new StringBuilder(chunkSize);
+			// The bytes are kept and decoded as a whole, so a shifted kanji run split between two
+			// reads is decoded as one.
+			MemoryStream received = new MemoryStream(chunkSize);
 			int i;
 			byte[] buff = new byte[chunkSize];
 			Encoding enc = Encoding.GetEncoding( iso_2022_jp );
@@ -383,12 +386,13 @@ namespace Alleza.Mail
 					break;
 				}
 				// 全角文字列が変換できるように iso-2022-jp で文字列に変換する。
-				retMessage = enc.GetString(buff, 0, i);
-				sb.Append(retMessage);
+				received.Write(buff, 0, i);
+				retMessage = enc.GetString(received.GetBuffer(), 0, (int)received.Length);
 			}
 			// ピリオドのみの行が見つかるまでループして受信処理を続ける。
-			while (!(sb.ToString().EndsWith( CRLF + "." + CRLF )));
-			return sb.ToString();
+			// 否定応答(-ERR)は１行で終わる。
+			while (!(retMessage.EndsWith( CRLF + "." + CRLF )) && !(retMessage.StartsWith("-ERR") && retMessage.EndsWith(CRLF)));
+			return retMessage;
 		}
 
 		//---------------------------------------------------------------------

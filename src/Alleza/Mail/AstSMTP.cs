@@ -104,7 +104,7 @@ namespace Alleza.Mail
 				ret = false;
 			}
 			// HELOコマンド送信
-			SendCommand( "HELO " + mstrServer + CRLF );
+			SendCommand( "HELO " + System.Net.Dns.GetHostName() + CRLF );
 			wkResponse = ReceiveResponse();
 			// A failed greeting still lets HELO run, and only the result is marked.
 			if( !wkResponse.StartsWith("250") )
@@ -129,9 +129,9 @@ namespace Alleza.Mail
 		{
 			bool ret = true;
 
-			SendCommand( "QUIT\r\n" );
 			try
 			{
+				SendCommand( "QUIT\r\n" );
 				mTC.Close();
 			}
 			catch
@@ -245,8 +245,8 @@ namespace Alleza.Mail
 				SendCommand("MAIL FROM:<" + mc.Value + ">" + CRLF);
 				// 応答内容の検査
 				wkResponse = ReceiveResponse();
-				// A rejected step marks the result, but the remaining commands still run,
-				// including DATA.
+				// A rejected step marks the result, and the remaining commands still run up to
+				// DATA; the text is sent only when DATA is accepted.
 				if( !wkResponse.StartsWith("250") )
 				{
 					ret = false;
@@ -295,7 +295,7 @@ namespace Alleza.Mail
 				wkResponse = ReceiveResponse();
 				if( !wkResponse.StartsWith("354") )
 				{
-					ret = false;
+					return false;
 				}
 
 				// メール本文データ送信
@@ -359,7 +359,8 @@ namespace Alleza.Mail
 				retMessage += enc.GetString(buff, 0, i);
 			}
 			// 改行が見つかるまでループして受信処理を続ける。
-			while (!retMessage.EndsWith(CRLF));
+			// 複数行の応答("250-...")は最終行("250 ...")まで受信する。
+			while (!retMessage.EndsWith(CRLF) || Regex.IsMatch(retMessage, @"(^|\n)\d{3}-.*\r\n$"));
 			return retMessage;
 		}
 

@@ -20,8 +20,8 @@ namespace Alleza.Tool
 			int intFoundIndex;
 			if (comboBox.Text == "")
 			{
-				//テキストが空の場合は最上位
-				intFoundIndex = 0;
+				//テキストが空の場合は最上位(項目がなければ選択なし)
+				intFoundIndex = comboBox.Items.Count > 0 ? 0 : -1;
 			}
 			else
 			{

@@ -33,6 +33,12 @@ namespace Alleza.Tool
 			);
 
 		/// <summary>
+		///	SHGetFileInfo が作成したアイコンハンドルを破棄する
+		/// </summary>
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
+
+		/// <summary>
 		///  SHGetFileInfo API 関数の使用法を指定する
 		/// </summary>
 		private const uint SHGFI_ICON = 0x000000100;  // ファイルからアイコンを取得する
@@ -75,7 +81,10 @@ namespace Alleza.Tool
 				SHGFI_ICON |			// アイコンを取得
 				SHGFI_SMALLICON);		// 小さいアイコンを取得
 
-			return Icon.FromHandle(lpFileInfo.hIcon);
+			// FromHandle はハンドルを所有しないので、複製してからハンドルを破棄する
+			Icon icon = (Icon)Icon.FromHandle(lpFileInfo.hIcon).Clone();
+			DestroyIcon(lpFileInfo.hIcon);
+			return icon;
 		}
 
 

@@ -73,10 +73,11 @@ namespace KansokuMail.Tests.Helpers
 		}
 	}
 
-	/// <summary>SMTP server that accepts every message and keeps its DATA text.</summary>
+	/// <summary>SMTP server that accepts every message but the Reject command's, and keeps its DATA text.</summary>
 	public class FakeSmtpServer : FakeServer
 	{
 		public readonly List<string> Messages = new List<string>();
+		public string Reject = "";
 
 		protected override void Serve(StreamReader reader, StreamWriter writer)
 		{
@@ -85,7 +86,11 @@ namespace KansokuMail.Tests.Helpers
 			while ((line = ReadCommand(reader)) != null)
 			{
 				string verb = line.Split(' ')[0].ToUpperInvariant();
-				if (verb == "DATA")
+				if (verb == Reject)
+				{
+					writer.WriteLine("554 refused");
+				}
+				else if (verb == "DATA")
 				{
 					writer.WriteLine("354 go ahead");
 					StringBuilder data = new StringBuilder();
@@ -112,6 +117,8 @@ namespace KansokuMail.Tests.Helpers
 	public class FakePop3Server : FakeServer
 	{
 		public readonly List<string> Mailbox = new List<string>();
+		public string Password = null;		// null takes any
+		public int ListedSize = 0;			// size that LIST n reports, 0 for the message's own
 
 		protected override void Serve(StreamReader reader, StreamWriter writer)
 		{
@@ -124,6 +131,11 @@ namespace KansokuMail.Tests.Helpers
 				string verb = parts[0].ToUpperInvariant();
 				int n;
 				int.TryParse(parts.Length > 1 ? parts[1] : "", out n);
+				if (verb == "PASS" ? Password != null && parts[1] != Password : n > Mailbox.Count)
+				{
+					Reply(writer, "-ERR refused");
+					continue;
+				}
 				switch (verb)
 				{
 					case "STAT":
@@ -132,7 +144,7 @@ namespace KansokuMail.Tests.Helpers
 					case "LIST":
 						if (n > 0)
 						{
-							Reply(writer, "+OK " + n + " " + Mailbox[n - 1].Length);
+							Reply(writer, "+OK " + n + " " + (ListedSize > 0 ? ListedSize : Mailbox[n - 1].Length));
 							break;
 						}
 						Reply(writer, "+OK " + Mailbox.Count + " messages");
