@@ -37,6 +37,7 @@ namespace KansokuMailSnd1
 			//FileClose
 			ms.Close();
 
+			FileStream	fs		= null;
 			try
 			{
 				//DESCryptoServiceProviderオブジェクトの作成
@@ -49,7 +50,7 @@ namespace KansokuMailSnd1
 				des.IV	= ResizeBytesArray(btKey, des.IV.Length);
 
 				//暗号化したデータの出力用ストリーム
-				FileStream	fs		= new FileStream(fileName, FileMode.Create, FileAccess.Write);
+				fs		= new FileStream(fileName, FileMode.Create, FileAccess.Write);
 
  				//ICryptoTransformの作成
 				//共有キーと初期化ベクタを使って、DecryptorとEncryptor
@@ -73,6 +74,8 @@ namespace KansokuMailSnd1
 			}
 			catch
 			{
+				//失敗してもファイルを開いたままにしない
+				if (fs != null) fs.Close();
 				return false;
 			}
 		}
@@ -110,9 +113,17 @@ namespace KansokuMailSnd1
 			MemoryStream		ms			= new MemoryStream();
 			byte[] btemp					= new byte[256];
 			int intReadSize;
-			while((intReadSize = cs.Read(btemp, 0, btemp.Length)) > 0)
+			try
 			{
-				ms.Write(btemp, 0, intReadSize);
+				while((intReadSize = cs.Read(btemp, 0, btemp.Length)) > 0)
+				{
+					ms.Write(btemp, 0, intReadSize);
+				}
+			}
+			finally
+			{
+				//復号に失敗してもファイルを閉じる
+				fs.Close();
 			}
 
 			//復号結果

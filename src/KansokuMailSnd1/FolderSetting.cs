@@ -604,9 +604,9 @@ namespace KansokuMailSnd1
 				// FileMode.Create truncates an existing settings file, so a failure during
 				// Serialize can leave a partly written file that FolderSetting_Read will later
 				// reject.
-				FileStream sfile = new FileStream( foldersettingxml, FileMode.Create); 
-				xser.Serialize( sfile, fsc ); 
-				sfile.Close(); 
+				using (FileStream sfile = new FileStream( foldersettingxml, FileMode.Create)) {
+					xser.Serialize( sfile, fsc ); 
+				}
 				return true;
 
 			}catch(Exception){
@@ -624,9 +624,9 @@ namespace KansokuMailSnd1
 				// Any failure here (missing file, bad XML, access denied) is caught below, shown
 				// once as a stop message, and replaced by default settings, so callers always get
 				// a non-null object.
-				FileStream sfile = new FileStream( foldersettingxml, FileMode.Open ); 
-				_fsc = (FolderSettingClass)xser.Deserialize( sfile ); 
-				sfile.Close(); 
+				using (FileStream sfile = new FileStream( foldersettingxml, FileMode.Open )) {
+					_fsc = (FolderSettingClass)xser.Deserialize( sfile ); 
+				}
 				return _fsc;
 
 			}catch{

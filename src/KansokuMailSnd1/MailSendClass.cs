@@ -94,17 +94,26 @@ namespace KansokuMailSnd1
 			{
 				client.Connect(m_PopServer,m_PopPort);
 			
+				//挨拶・USER・PASS の応答がすべて +OK ならログイン成功
+				bool login;
+				using (StreamReader sr = new StreamReader(client.GetStream()))
 				using (StreamWriter sw = new StreamWriter(client.GetStream()))
 				{
-					sw.Write("USER " + m_PopUser + "\r\nPASS " + m_PopPass + "\r\n");
+					sw.AutoFlush = true;
+					login = sr.ReadLine().StartsWith("+OK");
+					sw.Write("USER " + m_PopUser + "\r\n");
+					login &= sr.ReadLine().StartsWith("+OK");
+					sw.Write("PASS " + m_PopPass + "\r\n");
+					login &= sr.ReadLine().StartsWith("+OK");
 				}
 				client.Close();
+				return login;
 			}
 			catch
 			{
+				client.Close();
 				return false;
 			}
-			return true;
 		}
 		public void SendMessage()
 		{

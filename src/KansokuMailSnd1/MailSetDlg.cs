@@ -356,9 +356,10 @@ namespace KansokuMailSnd1
 			try
 			{
 				XmlSerializer ser = new XmlSerializer(typeof(MailSettingClass));
-				FileStream fs = new FileStream(filename,FileMode.Create);
-				ser.Serialize(fs,msc_wt);
-				fs.Close();
+				using (FileStream fs = new FileStream(filename,FileMode.Create))
+				{
+					ser.Serialize(fs,msc_wt);
+				}
 			}
 				
 			catch(Exception)
@@ -374,9 +375,10 @@ namespace KansokuMailSnd1
 			try
 			{
 				XmlSerializer ser = new XmlSerializer(typeof(MailSettingClass));
-				FileStream fs = new FileStream(filename,FileMode.Open);
-				msc = (MailSettingClass)ser.Deserialize(fs);
-				fs.Close();
+				using (FileStream fs = new FileStream(filename,FileMode.Open))
+				{
+					msc = (MailSettingClass)ser.Deserialize(fs);
+				}
 				msc.PopPass = CryptoClass.DecryptString(msc.PopPass);
 			}
 			catch(Exception)

@@ -338,6 +338,8 @@ namespace KansokuMailSnd1
 					zipcount++;
 					zipalst.Add(zipfile1);
 				}
+				//	添付できなかったファイルは移動・削除しない
+				else	this.movefile1 = null;
 			}
 
 			//	パス２
@@ -353,6 +355,8 @@ namespace KansokuMailSnd1
 					zipcount++;
 					zipalst.Add(zipfile2);
 				}
+				//	添付できなかったファイルは移動・削除しない
+				else	this.movefile2 = null;
 			}
 
 			//	メール送信

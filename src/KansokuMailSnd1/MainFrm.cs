@@ -725,13 +725,16 @@ namespace KansokuMailSnd1
 
 			//送信実行
 			int rtn = 0;
-			// If Send throws, rtn keeps its initial value of 0, and nothing is written to the
-			// history for that attempt.
+			// If Send throws, the attempt counts as a send error (111), so nothing is moved or
+			// deleted and the send is tried again.
 			try {
 				rtn = mailmanage.Send();
 				WriteHistory(rtn);
 			}
-			catch (Exception){}
+			catch (Exception){
+				rtn = 111;
+				WriteHistory(rtn);
+			}
 
 			//送信動作確定
 			if (rtn == 0) {

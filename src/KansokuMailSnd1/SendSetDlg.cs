@@ -275,9 +275,10 @@ namespace KansokuMailSnd1
 			try
 			{
 				System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(SendSettingClass));
-				System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Create);
-				serializer.Serialize(stream, tmpssc);
-				stream.Close();
+				using (System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Create))
+				{
+					serializer.Serialize(stream, tmpssc);
+				}
 			}
 			catch(Exception)
 			{
@@ -292,9 +293,10 @@ namespace KansokuMailSnd1
 			try
 			{
 				System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(SendSettingClass));
-				System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open);
-				ssc = (SendSettingClass)serializer.Deserialize(stream);
-				stream.Close();
+				using (System.IO.FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open))
+				{
+					ssc = (SendSettingClass)serializer.Deserialize(stream);
+				}
 				ssc.SendPass = CryptoClass.DecryptString(ssc.SendPass);
 			}
 			catch
@@ -319,7 +321,10 @@ namespace KansokuMailSnd1
 				return false;
 			}
 			if(val < 0)
+			{
+				MessageBox.Show("時・分には0以上の整数を入力してください",CommonClass.AppName,MessageBoxButtons.OK,MessageBoxIcon.Warning);
 				return false;
+			}
 			if(kind == 1)			//hour
 			{
 				if(val > 23)

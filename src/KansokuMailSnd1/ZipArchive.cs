@@ -14,9 +14,11 @@ namespace KansokuMailSnd1
 
         public static bool ZipDecompress(string zippath,string extractdir)
         {
+            FileStream fileStreamIn = null;
+            FileStream fileStreamOut = null;
             try
             {
-                FileStream fileStreamIn = new FileStream(zippath, FileMode.Open, FileAccess.Read);
+                fileStreamIn = new FileStream(zippath, FileMode.Open, FileAccess.Read);
                 ZipInputStream zipInStream = new ZipInputStream(fileStreamIn);
                 ZipEntry entry;
 
@@ -33,7 +35,7 @@ namespace KansokuMailSnd1
 
                         Directory.CreateDirectory(path);
 
-                        FileStream fileStreamOut = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Write);
+                        fileStreamOut = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Write);
 
                         //STREAMを転送する//
                         byte[] buffer = new byte[2048];
@@ -53,6 +55,9 @@ namespace KansokuMailSnd1
             }
             catch
             {
+                //失敗してもファイルを開いたままにしない
+                if (fileStreamOut != null) fileStreamOut.Close();
+                if (fileStreamIn != null) fileStreamIn.Close();
                 return false;
             }
             return true;
@@ -72,9 +77,10 @@ namespace KansokuMailSnd1
             //OnPath == true でフォルダ名も含んで圧縮する
 
             Crc32 crcCalulator = new Crc32();
+            FileStream fileStreamOut = null;
             try
             {
-                FileStream fileStreamOut = new FileStream(zippath, FileMode.Create, FileAccess.Write, FileShare.Write);
+                fileStreamOut = new FileStream(zippath, FileMode.Create, FileAccess.Write, FileShare.Write);
                 ZipOutputStream zipOutStream = new ZipOutputStream(fileStreamOut);
 
                 zipOutStream.SetLevel(6);
@@ -121,6 +127,7 @@ namespace KansokuMailSnd1
             }
             catch (Exception)
             {
+                if (fileStreamOut != null) fileStreamOut.Close();
                 return false;		//失敗
             }
 

@@ -163,6 +163,17 @@ namespace KansokuMail.Tests
 			Assert.Equal("Path2: in2\\mmdd", Text(frm, "lb_Path2"));
 			Assert.Equal("送信後削除", Text(frm, "lb_AfterPath1"));
 			frm.Dispose();
+
+			// a settings file that can't be read is left closed, so that OK can write a new one
+			File.WriteAllText(CommonClass.FolderSetFile, "<broken");
+			CloseModals(() => frm = new MainFrm());
+			HandleModals(() => Click(frm, "menu_Folder_Click"), dlg =>
+			{
+				Field<TextBox>(dlg, "tb_Path1").Text = "again";
+				Click(dlg, "bt_OK_Click");
+			});
+			Assert.Equal("again", ProgramFiles.Read<FolderSettingClass>(CommonClass.FolderSetFile).Path1);
+			frm.Dispose();
 		}
 
 		[Fact]

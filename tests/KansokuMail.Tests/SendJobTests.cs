@@ -157,7 +157,45 @@ namespace KansokuMail.Tests
 			frm.mailmanage.mailsetting.PopPort = port;
 			Click(frm, "bt_TestSend_Click");
 			Assert.EndsWith(": POP認証失敗\n", History(frm));
+
+			// a login the POP server refuses
+			using (FakeSmtpServer smtp = new FakeSmtpServer())
+			using (FakePop3Server pop = new FakePop3Server { Password = "other" })
+			{
+				frm.mailmanage.mailsetting.PopPort = pop.Port;
+				frm.mailmanage.mailsetting.SmtpPort = smtp.Port;
+				Click(frm, "bt_TestSend_Click");
+				Assert.EndsWith(": POP認証失敗\n", History(frm));
+				Assert.Empty(smtp.Messages);
+
+				// a send that throws (a folder setting without its extension element)
+				frm.mailmanage.mailsetting.IsPop = false;
+				frm.mailmanage.foldersetting.Extension1 = null;
+				Click(frm, "bt_TestSend_Click");
+				Assert.EndsWith(": メール送信時エラー\n", History(frm));
+				Assert.InRange((Field<DateTime>(frm, "NextSendTime") - DateTime.Now).TotalSeconds, 170, 181);
+				Assert.True(File.Exists(Dir("p2/b.csv")));
+			}
 			frm.Dispose();
+		}
+
+		[Fact]
+		public void FilesThatCouldNotBeZippedAreNotDeleted()
+		{
+			using (FakeSmtpServer smtp = new FakeSmtpServer())
+			{
+				WriteSettings(smtp.Port, 0, 2);
+				// a link to nowhere: listed, but it can't be read into the zip
+				System.Diagnostics.Process.Start("ln", "-s " + Dir("nowhere") + " " + Dir("p1/" + today + "/gone.txt")).WaitForExit();
+				MainFrm frm = MainFrmTests.Start();
+				Click(frm, "bt_TestSend_Click");
+
+				Assert.Contains(": 送信完了\n", History(frm));
+				Assert.Equal(new[] { "data2.zip", "folderstruct.xml.enc" }, new SortedSet<string>(Attachments(smtp.Messages[0]).Keys));
+				Assert.True(File.Exists(Dir("p1/" + today + "/a.txt")));
+				Assert.False(File.Exists(Dir("p2/b.csv")));
+				frm.Dispose();
+			}
 		}
 	}
 }

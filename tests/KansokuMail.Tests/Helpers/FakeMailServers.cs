@@ -174,7 +174,7 @@ namespace KansokuMail.Tests.Helpers
 			}
 		}
 
-		// POP before SMTP sends USER and PASS and closes without reading: a reply may fail
+		// a client may close before it reads a reply: the reply may fail
 		private static void Reply(StreamWriter writer, string line)
 		{
 			try { writer.WriteLine(line); }
