@@ -65,7 +65,7 @@ namespace KansokuMailSnd1
 
                 string ext = System.IO.Path.GetExtension(_imageFile).ToLower();
 
-                _mediaType = "image/" + ext.Substring(1);
+                _mediaType = "image/" + ext.TrimStart('.');
                 mStream = new MemoryStream();
 
                 Image img = Bitmap.FromFile(_imageFile);
@@ -95,6 +95,7 @@ namespace KansokuMailSnd1
                         _imageFile = null;
                         return null;
                 }
+                img.Dispose();
                 mStream.Position = 0;
 
                 return mStream;

@@ -20,7 +20,7 @@ namespace KansokuMailSnd1
             _host = smtpServer;
             _port = smtpPort;
         }
-        public void Send(MailMessage mail, System.Net.NetworkCredential smtpUserInfo)
+        public bool Send(MailMessage mail, System.Net.NetworkCredential smtpUserInfo)
         {
             try
         {
@@ -44,15 +44,16 @@ namespace KansokuMailSnd1
                 catch
                 {
                     MessageBox.Show("送信に失敗しました、QMを呼んでください", CommonClass.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    return;
+                    return false;
                 }
 
             }
             catch (Exception )
             {
                 MessageBox.Show("送信に失敗しました、QMを呼んでください",CommonClass.AppName,MessageBoxButtons.OK,MessageBoxIcon.Error);
-                return;
+                return false;
             }
+            return true;
         }
     }
 }

@@ -63,35 +63,35 @@ namespace KansokuMailSnd1
 
                 //分ける
                 int max = GetMaxSent();
-                if (n < max)
+                if (n > max)
                 {
                     List<int> start = new List<int>();
                     List<int> end = new List<int>();
                     DividePage(n, max, out start, out end);
 
-                    CreatePage(0, start[0], end[0], ia.bmpmain);
-                    if (!LinkImage(ia, av))
+                    if (!CreatePage(0, start[0], end[0], ia.bmpmain) || !LinkImage(ia, av))
                         return false;
                     SendMail smail = new SendMail();
-                    smail.Send(mail1, smtpUserInfo);
+                    if (!smail.Send(mail1, smtpUserInfo))
+                        return false;
 
                     if (start.Count == 2)
                     {
-                        CreatePage(1, start[1], end[1], iaNEW.bmpmain);
-                        if (!LinkImage(iaNEW, avNEW))
+                        if (!CreatePage(1, start[1], end[1], iaNEW.bmpmain) || !LinkImage(iaNEW, avNEW))
                             return false;
                         SendMail smail2 = new SendMail();
-                        smail2.Send(mail2, smtpUserInfo);
+                        if (!smail2.Send(mail2, smtpUserInfo))
+                            return false;
                     }
                 }
                 else
                 {
-                    CreatePage(0, 0, n, ia.bmpmain);
-                    if (!LinkImage(ia, av))
+                    if (!CreatePage(0, 0, n, ia.bmpmain) || !LinkImage(ia, av))
                         return false;
 
                     SendMail smail = new SendMail();
-                    smail.Send(mail1, smtpUserInfo);
+                    if (!smail.Send(mail1, smtpUserInfo))
+                        return false;
                 }
                 return true;
             }
@@ -126,6 +126,7 @@ namespace KansokuMailSnd1
             {
                 Image img = Bitmap.FromFile(filepath);
                 Bitmap bmp = new Bitmap(img);
+                img.Dispose();
                 bmp.MakeTransparent(bmp.GetPixel(0, 0));
                 return bmp;
             }
@@ -196,7 +197,7 @@ namespace KansokuMailSnd1
             const int NEXT_SENT = 40;
             while (true)
             {
-                start.Add(end.Count);
+                start.Add(end.Count == 0 ? 0 : end[end.Count - 1]);	//前のページの続きから
                 end.Add(start[start.Count - 1] + max);
                 x = x - end[end.Count - 1] + start[start.Count - 1];	//残り取らなければならない件数
                 if (!(max < x))		//次が最後の処理になる時
@@ -221,13 +222,16 @@ namespace KansokuMailSnd1
                 }
             }
         }
-        private void CreatePage(int kikan, int start, int end, Bitmap bmparay)
+        private bool CreatePage(int kikan, int start, int end, Bitmap bmparay)
         {
             ListCreate lcre = new ListCreate();
             lcre.SetKIindex(kikan);
             lcre.SetIndex(m_year, m_month);
             if (!lcre.GetList(start, end))
+            {
                 MessageBox.Show("送信するデータの取得に失敗しました。QMを呼んでください。", CommonClass.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;	//データのないページは送らない
+            }
             lcre.CreateList(4, "0", bmparay);
 
             if (kikan == 0)		//firstmail
@@ -238,6 +242,7 @@ namespace KansokuMailSnd1
             {
                 lcre.bmpoutPut(Application.StartupPath + @"/nextmail-temp.bmp");
             }
+            return true;
         }
     }
 }

@@ -125,11 +125,13 @@ namespace KansokuMail.Tests
 			manage.sendsetting = new SendSettingClass { ToAddress = "to@example.com", SendId = "me@example.com", SendPass = "pw" };
 			var seen = FormTestHelper.CloseModals(manage.doManageeSend);
 
-			// this run's list was drawn and the mail went to the SSL sender, which has no server here
-			Assert.Equal(new[] { "観測メール-送信|送信に失敗しました、QMを呼んでください" }, seen);
+			// this run's list was drawn and the mail went to the SSL sender, which has no server
+			// here: the send is reported as failed, and not recorded as done
+			Assert.Equal("観測メール-送信|送信に失敗しました、QMを呼んでください", seen[0]);
+			Assert.Equal("観測メール-送信|本日分の集計メールの送信には失敗しました。", seen[1]);
 			using (Bitmap sent = new Bitmap(first))
 				Assert.Equal(3 * 20, sent.Height);
-			Assert.NotNull(manage.DayTable_Read());
+			Assert.Null(manage.DayTable_Read());
 
 			// a later run draws its own records, not the earlier ones
 			using (XLWorkbook wb = new XLWorkbook(book))
@@ -137,11 +139,31 @@ namespace KansokuMail.Tests
 				wb.Worksheet("send").Range("A3:C3").Clear();
 				wb.Save();
 			}
-			File.Delete(CommonClass.DaySetFile);
 			FormTestHelper.CloseModals(manage.doManageeSend);
 			using (Bitmap sent = new Bitmap(first))
 				Assert.Equal(2 * 20, sent.Height);
+
+			// more records than the most a mail carries: the first mail carries that many
+			using (XLWorkbook wb = new XLWorkbook(book))
+			{
+				wb.Worksheet("send").Cell("H4").Value = 1;
+				wb.Save();
+			}
+			FormTestHelper.CloseModals(manage.doManageeSend);
+			using (Bitmap sent = new Bitmap(first))
+				Assert.Equal(1 * 20, sent.Height);
+
+			// records that can't be read are not mailed
 			File.Delete(first);
+			using (XLWorkbook wb = new XLWorkbook(book))
+			{
+				wb.Worksheet("send").Cell("D1").FormulaA1 = "NOSUCHFUNCTION()";
+				wb.Save();
+			}
+			seen = FormTestHelper.CloseModals(manage.doManageeSend);
+			Assert.Equal("観測メール-送信|送信するデータの取得に失敗しました。QMを呼んでください。", seen[0]);
+			Assert.DoesNotContain("観測メール-送信|送信に失敗しました、QMを呼んでください", seen);
+			Assert.False(File.Exists(first));
 			File.Delete(CommonClass.DaySetFile);
 		}
 
