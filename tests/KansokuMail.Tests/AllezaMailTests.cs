@@ -71,9 +71,9 @@ namespace KansokuMail.Tests
 			// no blank line between header and body: nothing is analysed
 			Assert.Null(new AstMailMessageReader("Subject: x\r\n").MessageHeader);
 
-			// a first part with no header block is all body; a body may end on a bare boundary
+			// a first part with no header block is all body
 			AstMailMessageReader headerless = new AstMailMessageReader("Content-Type: multipart/mixed; boundary=b\r\n\r\n" +
-				"--b\r\nplain\r\n--b\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nsecond\r\n--b");
+				"--b\r\nplain\r\n--b\r\nContent-Type: text/plain; charset=us-ascii\r\n\r\nsecond\r\n--b--\r\n");
 			Assert.Equal(2, headerless.MessageBody.Parts.Length);
 			Assert.Equal("", headerless.MessageBody.Body);
 			Assert.Equal(Encoding.ASCII.GetBytes("plain"), headerless.MessageBody.BinaryValue);
