@@ -263,14 +263,14 @@ namespace Alleza.Mail
 
 			// Angle brackets inside quotes or comments are temporarily replaced with GUID strings
 			// so the "<...>" search below finds only the real address.
-			string lsqbracket = Guid.NewGuid().ToString();
-			string rsqbracket = Guid.NewGuid().ToString();
+			string langlebracket = Guid.NewGuid().ToString();
+			string ranglebracket = Guid.NewGuid().ToString();
 
 			for( int count = 0; count < mCol.Count; count++ )
 			{
 				string str = mCol[ count ].Value;
-					str = str.Replace( "<", lsqbracket );
-					str = str.Replace( ">", rsqbracket );
+					str = str.Replace( "<", langlebracket );
+					str = str.Replace( ">", ranglebracket );
 				// The piece is masked in whichever comma-separated entry holds it.
 				for( int entry = 0; entry < addressComments.Length; entry++ )
 				{
@@ -292,8 +292,8 @@ namespace Alleza.Mail
 
 					string personalName = addressComments[ count ].Substring( 0, pos );
 					personalName = personalName.Trim();
-					personalName = personalName.Replace( lsqbracket, "<" );
-					personalName = personalName.Replace( rsqbracket, ">" );
+					personalName = personalName.Replace( langlebracket, "<" );
+					personalName = personalName.Replace( ranglebracket, ">" );
 					if( !IsAsciiCharOnly( personalName ) )
 					{
 						personalName = ConvertToEncodedHeader( personalName );
@@ -323,8 +323,8 @@ namespace Alleza.Mail
 
 						string comment = addressComments[ count ].Substring( pos, m.Value.Length );
 						comment = comment.Trim( new char[]{ '(', ')' } );
-						comment = comment.Replace( lsqbracket, "<" );
-						comment = comment.Replace( rsqbracket, ">" );
+						comment = comment.Replace( langlebracket, "<" );
+						comment = comment.Replace( ranglebracket, ">" );
 						if( !IsAsciiCharOnly( comment ) )
 						{
 							comment = ConvertToEncodedHeader( comment );
@@ -546,13 +546,13 @@ namespace Alleza.Mail
 
 				// Commas inside quoted display names are masked with a GUID so the comma split
 				// below does not break a name apart.
-				string commmarks = Guid.NewGuid().ToString();
+				string commamarks = Guid.NewGuid().ToString();
 
 				// 引用符付きのリテラルはカンマを置き換え
 				for( int count = 0; count < mCol.Count; count++ )
 				{
 					string str = mCol[ count ].Value;
-						str = str.Replace( ",", commmarks );
+						str = str.Replace( ",", commamarks );
 					srcText = srcText.Replace( mCol[ count ].Value, str );
 				}
 
@@ -560,7 +560,7 @@ namespace Alleza.Mail
 				for( int count = 0; count < strs.Length; count++ )
 				{
 					string str = strs[ count ].Trim();
-						str = str.Replace( commmarks, "," );
+						str = str.Replace( commamarks, "," );
 					strs[ count ] = str;
 				}
 
@@ -642,7 +642,7 @@ namespace Alleza.Mail
 			for ( int i = 0; i < srcText.Length; i++ )
 			{
 				// Any character above 127 counts as non-ASCII; an empty string returns true.
-				int charValue = Char.Parse(srcText.Substring(i, 1));
+				int charValue = srcText[i];
 				if ( charValue > 127 )
 				{
 					ret = false;

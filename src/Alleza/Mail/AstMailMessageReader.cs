@@ -269,10 +269,10 @@ namespace Alleza.Mail
 
                 //  read all header fields
                 string srcText = mstrSrcText;
-                foreach( string currentHeader1 in AstMailMessageReader.sMMAT.ConvertToHeaders( srcText ) )
+                foreach( string header in AstMailMessageReader.sMMAT.ConvertToHeaders( srcText ) )
                 {
                     //  current Header
-                    string currentHeader = currentHeader1.Trim();
+                    string currentHeader = header.Trim();
 
                     //  header name
                     string hdrName = AstMailMessageReader.sMMAT.GetHeaderName( currentHeader );
@@ -340,22 +340,22 @@ namespace Alleza.Mail
                 int bcc_count = 0;
 
                 //  address arrays
-                string[] to_array1 = { "" };
+                string[] to_array = { "" };
                 // These arrays start with one empty slot, and the first To, Cc or Bcc value is
                 // stored in that slot, since the array is sized to the count and the value is
                 // written at count - 1.
-                string[] cc_array1 = { "" };
-                string[] bcc_array1 = { "" };
+                string[] cc_array = { "" };
+                string[] bcc_array = { "" };
 
                 //  convert to header
-                string[] headers1 = AstMailMessageReader.sMMAT.ConvertToHeaders( srcText );
-                mstrHeaders = headers1;
+                string[] headers = AstMailMessageReader.sMMAT.ConvertToHeaders( srcText );
+                mstrHeaders = headers;
 
                 //  read headers
-                for( int i = 0; i < headers1.Length; i++ )
+                for( int i = 0; i < headers.Length; i++ )
                 {
                     //  current header
-                    string currentHeader = headers1[ i ].Trim();
+                    string currentHeader = headers[ i ].Trim();
 
                     //  header name
                     string hdrName = AstMailMessageReader.sMMAT.GetHeaderName( currentHeader );
@@ -397,20 +397,20 @@ namespace Alleza.Mail
 
                         case HeaderName.To:
                             to_count++;
-                            to_array1 = Ast.AstArray.ConvertArrayLength( to_array1, to_count );
-                            to_array1[ to_count - 1 ] = hdrValue;
+                            to_array = Ast.AstArray.ConvertArrayLength( to_array, to_count );
+                            to_array[ to_count - 1 ] = hdrValue;
                             break;
 
                         case HeaderName.Cc:
                             cc_count++;
-                            cc_array1 = Ast.AstArray.ConvertArrayLength( cc_array1, cc_count );
-                            cc_array1[ cc_count - 1 ] = hdrValue;
+                            cc_array = Ast.AstArray.ConvertArrayLength( cc_array, cc_count );
+                            cc_array[ cc_count - 1 ] = hdrValue;
                             break;
 
                         case HeaderName.Bcc:
                             bcc_count++;
-                            bcc_array1 = Ast.AstArray.ConvertArrayLength( bcc_array1, bcc_count );
-                            bcc_array1[ bcc_count - 1 ] = hdrValue;
+                            bcc_array = Ast.AstArray.ConvertArrayLength( bcc_array, bcc_count );
+                            bcc_array[ bcc_count - 1 ] = hdrValue;
                             break;
 
                         case HeaderName.Reply_To:
@@ -458,9 +458,9 @@ namespace Alleza.Mail
                 if( mstrTo != null )
                 {
                     string hdrValue = "";
-                    for( int i = 0; i < to_array1.Length; i++ )
+                    for( int i = 0; i < to_array.Length; i++ )
                     {
-                        hdrValue = hdrValue + to_array1[ i ] + ", ";
+                        hdrValue = hdrValue + to_array[ i ] + ", ";
                     }
                     // The values are joined as "a, b, " and the trailing comma is trimmed, giving
                     // "a, b". With no To field the single empty slot yields ", ", which trims to
@@ -469,12 +469,12 @@ namespace Alleza.Mail
                 }
 
                 //  Cc addresses
-                if( cc_array1 != null )
+                if( cc_array != null )
                 {
                     string hdrValue = "";
-                    for( int i = 0; i < cc_array1.Length; i++ )
+                    for( int i = 0; i < cc_array.Length; i++ )
                     {
-                        hdrValue = hdrValue + cc_array1[ i ] + ", ";
+                        hdrValue = hdrValue + cc_array[ i ] + ", ";
                     }
                     // Several Cc fields are merged into one comma-separated value in the same way
                     // as To.
@@ -482,12 +482,12 @@ namespace Alleza.Mail
                 }
 
                 //  Bcc addresses
-                if( bcc_array1 != null )
+                if( bcc_array != null )
                 {
                     string hdrValue = "";
-                    for( int i = 0; i < bcc_array1.Length; i++ )
+                    for( int i = 0; i < bcc_array.Length; i++ )
                     {
-                        hdrValue = hdrValue + bcc_array1[ i ] + ", ";
+                        hdrValue = hdrValue + bcc_array[ i ] + ", ";
                     }
                     // Several Bcc fields are merged into one comma-separated value in the same way
                     // as To.
@@ -534,9 +534,8 @@ namespace Alleza.Mail
                 mstrContent_Transfer_Encoding = content_Transfer_Encoding;
 
                 //  boundary & charset
-                AstMailMessageAnalyzeTool tmpMMAT = new AstMailMessageAnalyzeTool();
-                mstrBoundaryText = tmpMMAT.GetParameterValue( mstrContent_Type, "boundary" );
-                mstrCharset = tmpMMAT.GetParameterValue( mstrContent_Type, "charset" );
+                mstrBoundaryText = AstMailMessageReader.sMMAT.GetParameterValue( mstrContent_Type, "boundary" );
+                mstrCharset = AstMailMessageReader.sMMAT.GetParameterValue( mstrContent_Type, "charset" );
 
                 //  analyze
                 Analyze();
@@ -630,8 +629,8 @@ namespace Alleza.Mail
                                 break;
 
                             case "quoted-printable":
-                                Ast.AstQuotedPrintable ast1 = new Ast.AstQuotedPrintable();
-                                mbytBinaryValue = ast1.DecodeToBytes( srcText );
+                                Ast.AstQuotedPrintable quotedPrintable = new Ast.AstQuotedPrintable();
+                                mbytBinaryValue = quotedPrintable.DecodeToBytes( srcText );
                                 mstrBody = System.Text.Encoding.GetEncoding( mstrCharset ).GetString( mbytBinaryValue );
                                 break;
 
@@ -662,8 +661,8 @@ namespace Alleza.Mail
                                 break;
 
                             case "quoted-printable":
-                                Ast.AstQuotedPrintable ast1 = new Ast.AstQuotedPrintable();
-                                mbytBinaryValue = ast1.DecodeToBytes( srcText );
+                                Ast.AstQuotedPrintable quotedPrintable = new Ast.AstQuotedPrintable();
+                                mbytBinaryValue = quotedPrintable.DecodeToBytes( srcText );
                                 mstrBody = "";
                                 break;
 
@@ -751,10 +750,10 @@ namespace Alleza.Mail
                     // before that boundary. For example, with boundaryText "--b", boundaries at 0
                     // and 20 give partStart 0+3+2=5 and a length of 20-5-2=13, which covers
                     // positions 5 to 17.
-                    int partEnd = headPositions[ i + 1 ] - partStart - 2;
+                    int partLength = headPositions[ i + 1 ] - partStart - 2;
 
                     //  store
-                    string partSrcText = srcText.Substring( partStart, partEnd );
+                    string partSrcText = srcText.Substring( partStart, partLength );
                     mclsParts[ i ] = new AstPart( partSrcText );
                 }
 
@@ -1001,10 +1000,10 @@ namespace Alleza.Mail
                         //  args
                         string srcText = mstrSrcText;
 
-                        foreach( string currentHeader1 in AstMailMessageReader.sMMAT.ConvertToHeaders( srcText ) )
+                        foreach( string header in AstMailMessageReader.sMMAT.ConvertToHeaders( srcText ) )
                         {
                             //  current Header
-                            string currentHeader = currentHeader1.Trim();
+                            string currentHeader = header.Trim();
 
                             //  header name & value
                             string hdrName = AstMailMessageReader.sMMAT.GetHeaderName( currentHeader ).ToLower();
@@ -1129,8 +1128,8 @@ namespace Alleza.Mail
                                     break;
 
                                 case "quoted-printable":
-                                    Ast.AstQuotedPrintable ast1 = new Ast.AstQuotedPrintable();
-                                    mbytBinaryValue = ast1.DecodeToBytes( srcText );
+                                    Ast.AstQuotedPrintable quotedPrintable = new Ast.AstQuotedPrintable();
+                                    mbytBinaryValue = quotedPrintable.DecodeToBytes( srcText );
                                     mstrBody = System.Text.Encoding.GetEncoding( mstrCharset ).GetString( mbytBinaryValue );
                                     break;
 
@@ -1156,8 +1155,8 @@ namespace Alleza.Mail
                                     break;
 
                                 case "quoted-printable":
-                                    Ast.AstQuotedPrintable ast1 = new Ast.AstQuotedPrintable();
-                                    mbytBinaryValue = ast1.DecodeToBytes( srcText );
+                                    Ast.AstQuotedPrintable quotedPrintable = new Ast.AstQuotedPrintable();
+                                    mbytBinaryValue = quotedPrintable.DecodeToBytes( srcText );
                                     mstrBody = "";
                                     break;
 
@@ -1251,16 +1250,16 @@ namespace Alleza.Mail
             string body = "";
 
             //  find pos of CRLFCRLF
-            int pos1 = mstrSrcMessage.IndexOf( CRLF + CRLF );
+            int pos = mstrSrcMessage.IndexOf( CRLF + CRLF );
             // A pos of 0 means the message starts with a blank line, and -1 means it has no blank
             // line. In both cases MessageHeader and MessageBody stay null.
-            if( pos1 <= 0 )
+            if( pos <= 0 )
             {
                 return;
             }
-            head = mstrSrcMessage.Substring( 0, pos1 );
+            head = mstrSrcMessage.Substring( 0, pos );
             // Skip both CRLFs of the blank line, so the body starts on the line after it.
-            body = mstrSrcMessage.Substring( pos1 + 4 );
+            body = mstrSrcMessage.Substring( pos + 4 );
 
             //  analyze header, body
             mclsMessageHeader = new AstMessageHeader( head );

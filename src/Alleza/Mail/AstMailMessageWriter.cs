@@ -169,10 +169,10 @@ namespace Alleza.Mail
 					{
 						// Reusing an existing boundary keeps the separator consistent with a
 						// Content-Type header already carried in the additional headers.
-						string srtBoundary = sMMAT.GetParameterValue( strHeader, "boundary" );
-						if( srtBoundary != "" )
+						string strBoundary = sMMAT.GetParameterValue( strHeader, "boundary" );
+						if( strBoundary != "" )
 						{
-							mstrBoundary = srtBoundary;
+							mstrBoundary = strBoundary;
 						}
 					}
 				}

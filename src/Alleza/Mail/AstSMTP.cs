@@ -211,12 +211,12 @@ namespace Alleza.Mail
 
 			// 正常に送れないらしいので、
 			// DATA部に、ピリオドが存在したらその後ろは、送らない
-			int i1 = mBodyMessage.IndexOf ("\r\n.\r\n");
+			int lastPos = mBodyMessage.IndexOf ("\r\n.\r\n");
 			// Everything from the first line holding only a period onward is dropped, because that
 			// line would end the DATA section early.
-			if (i1 >= 0)
+			if (lastPos >= 0)
 			{
-				mBodyMessage = mBodyMessage.Substring( 0, i1 );
+				mBodyMessage = mBodyMessage.Substring( 0, lastPos );
 			}
 			else if (mBodyMessage.EndsWith("\r\n."))
 			{
@@ -235,7 +235,7 @@ namespace Alleza.Mail
 			// The text goes through the default code page into iso-2022-jp. That encoding is
 			// 7-bit, so the ASCII conversion here and in SendCommand keeps every byte.
 			byte[] enc = Encoding.Convert( Encoding.Default, Encoding.GetEncoding( iso_2022_jp ), srcData );
-			string strTargetMessage2 = Encoding.ASCII.GetString( enc );
+			string strTargetMessage = Encoding.ASCII.GetString( enc );
 
 			try
 			{
@@ -299,7 +299,7 @@ namespace Alleza.Mail
 				}
 
 				// メール本文データ送信
-				SendCommand(strTargetMessage2 + CRLF + "." + CRLF);
+				SendCommand(strTargetMessage + CRLF + "." + CRLF);
 				// 応答内容の検査
 				wkResponse = ReceiveResponse();
 				// The text is followed by "\r\n.\r\n" to end DATA, and 250 confirms acceptance.
@@ -372,17 +372,14 @@ namespace Alleza.Mail
 			MD5 md5 = new MD5CryptoServiceProvider();
 			// The challenge arrives Base64-encoded, and its decoded bytes are what is hashed.
 			byte[] digest = System.Convert.FromBase64String(challenge);
-			string digestString = Encoding.ASCII.GetString(digest);
 
 			byte[] secret = Encoding.ASCII.GetBytes(mstrPassword);
 			byte[] ipad = new Byte[64];
 			byte[] opad = new Byte[64];
 			for (int i=0; i<64; i++)
 			{
-				// 0x36
-				ipad[i] = (byte)54;
-				// 0x5C
-				opad[i] = (byte)92;
+				ipad[i] = 0x36;
+				opad[i] = 0x5C;
 			}
 			// The password is XORed into the start of both 64-byte pads as the HMAC key.
 			for (int i=0; i<secret.Length; i++)

@@ -22,7 +22,7 @@ namespace Alleza.Tool
 		public static void Pause(long milliSecond, bool withDoEvents)
 		{
 			// ミリ秒をticksに単位変換する
-			long stopTime = milliSecond * 10000;
+			long stopTime = milliSecond * TimeSpan.TicksPerMillisecond;
 			
 			long lastTime = System.DateTime.Now.Ticks;
 			while(true)
