@@ -116,13 +116,13 @@ namespace KansokuMailSnd1
 		}
 
 		/// <summary>Day of the first record read</summary>
-		private int FoistRecordDay
+		private int FirstRecordDay
 		{
 			get { return (_records.Count == 0) ? 0 : DayOf((string[])_records[0]); }
 		}
 
 		/// <summary>Day of the last record read</summary>
-		private int RearRecordDay
+		private int LastRecordDay
 		{
 			get { return (_records.Count == 0) ? 0 : DayOf((string[])_records[_records.Count - 1]); }
 		}

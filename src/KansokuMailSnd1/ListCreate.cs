@@ -52,7 +52,7 @@ namespace KansokuMailSnd1
 
 		public void CreateList()
 		{
-			maxPage(_Housekeeping.GetMaxPage(FoistRecordDay,RearRecordDay ));
+			maxPage(_Housekeeping.GetMaxPage(FirstRecordDay,LastRecordDay ));
 		}
 
 		public ListCreate()

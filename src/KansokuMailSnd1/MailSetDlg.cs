@@ -349,8 +349,7 @@ namespace KansokuMailSnd1
 
 		private bool MailSetting_Write(MailSettingClass msc)
 		{
-			MailSettingClass msc_wt = new MailSettingClass();
-			msc_wt = (MailSettingClass)msc.Clone();
+			MailSettingClass msc_wt = (MailSettingClass)msc.Clone();
 			msc_wt.PopPass = CryptoClass.EncryptString(msc_wt.PopPass);
 			string filename = CommonClass.MailSetFile;
 			try

@@ -172,14 +172,12 @@ namespace KansokuMailSnd1
 				{
 					// The extension setting is used as a search pattern, so it has to be a
 					// wildcard form such as "*.csv" to match anything.
-					string[] strarr1 = Directory.GetFiles(path, extension);
-					return strarr1;
+					return Directory.GetFiles(path, extension);
 				}
 				//	拡張子の指定がない場合
 				else
 				{
-					string[] strarr2 = Directory.GetFiles(path);
-					return strarr2;
+					return Directory.GetFiles(path);
 				}
 			}
 			return null;

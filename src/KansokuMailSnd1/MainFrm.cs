@@ -750,8 +750,7 @@ namespace KansokuMailSnd1
 			}
 			else {
 				//送信エラー EMailサーバ 3分後に再トライ
-				DateTime tightpositiontime = System.DateTime.Now;
-				NextSendTime = tightpositiontime.AddMinutes(3);
+				NextSendTime = System.DateTime.Now.AddMinutes(3);
 			}
 			
 			//送信動作反映 Active なら活動中

@@ -267,8 +267,7 @@ namespace KansokuMailSnd1
 		}
 		private bool SendSetting_Write(SendSettingClass ssc)
 		{
-			SendSettingClass tmpssc = new SendSettingClass();
-			tmpssc = (SendSettingClass)ssc.Clone();
+			SendSettingClass tmpssc = (SendSettingClass)ssc.Clone();
 			tmpssc.SendPass = CryptoClass.EncryptString(tmpssc.SendPass);
 
 			string path = CommonClass.SendSetFile;

@@ -76,7 +76,7 @@ namespace KansokuMailSnd1
         {
             //OnPath == true でフォルダ名も含んで圧縮する
 
-            Crc32 crcCalulator = new Crc32();
+            Crc32 crcCalculator = new Crc32();
             FileStream fileStreamOut = null;
             try
             {
@@ -109,9 +109,9 @@ namespace KansokuMailSnd1
                     fileStreamIn.Read(buffer, 0, buffer.Length);
                     fileStreamIn.Close();
 
-                    crcCalulator.Reset();
-                    crcCalulator.Update(buffer);
-                    entry.Crc = crcCalulator.Value;
+                    crcCalculator.Reset();
+                    crcCalculator.Update(buffer);
+                    entry.Crc = crcCalculator.Value;
 
                     entry.Size = buffer.Length;
 
