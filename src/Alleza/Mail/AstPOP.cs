@@ -363,7 +363,6 @@ namespace Alleza.Mail
 			{
 				return "";
 			}
-			string retMessage = "";
 			int chunkSize = buffSize;
 			// The chunk size is kept between 1 and the socket receive buffer size. For example,
 			// 120 stays 120, and 0 becomes ReceiveBufferSize.
@@ -371,9 +370,12 @@ namespace Alleza.Mail
 			{
 				chunkSize = mTC.ReceiveBufferSize;
 			}
-			// The bytes are kept and decoded as a whole, so a shifted kanji run split between two
-			// reads is decoded as one.
+			// The bytes are kept and decoded once, as a whole, so a shifted kanji run split
+			// between two reads is decoded as one. The ends that stop the loop are ASCII, so only
+			// those bytes are read on each pass.
 			MemoryStream received = new MemoryStream(chunkSize);
+			string head = "";
+			string tail = "";
 			int i;
 			byte[] buff = new byte[chunkSize];
 			Encoding enc = Encoding.GetEncoding( iso_2022_jp );
@@ -385,14 +387,16 @@ namespace Alleza.Mail
 				{
 					break;
 				}
-				// 全角文字列が変換できるように iso-2022-jp で文字列に変換する。
 				received.Write(buff, 0, i);
-				retMessage = enc.GetString(received.GetBuffer(), 0, (int)received.Length);
+				int length = (int)received.Length;
+				head = Encoding.ASCII.GetString(received.GetBuffer(), 0, Math.Min(length, 4));
+				tail = Encoding.ASCII.GetString(received.GetBuffer(), Math.Max(0, length - 5), Math.Min(length, 5));
 			}
 			// ピリオドのみの行が見つかるまでループして受信処理を続ける。
 			// 否定応答(-ERR)は１行で終わる。
-			while (!(retMessage.EndsWith( CRLF + "." + CRLF )) && !(retMessage.StartsWith("-ERR") && retMessage.EndsWith(CRLF)));
-			return retMessage;
+			while (!(tail.EndsWith( CRLF + "." + CRLF )) && !(head.StartsWith("-ERR") && tail.EndsWith(CRLF)));
+			// 全角文字列が変換できるように iso-2022-jp で文字列に変換する。
+			return enc.GetString(received.GetBuffer(), 0, (int)received.Length);
 		}
 
 		//---------------------------------------------------------------------
