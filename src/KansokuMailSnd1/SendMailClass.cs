@@ -69,28 +69,18 @@ namespace KansokuMailSnd1
                     List<int> end = new List<int>();
                     DividePage(n, max, out start, out end);
 
-                    if (!CreatePage(0, start[0], end[0], ia.bmpmain) || !LinkImage(ia, av))
-                        return false;
-                    SendMail smail = new SendMail();
-                    if (!smail.Send(mail1, smtpUserInfo))
+                    if (!SendPage(0, start[0], end[0], ia, av, mail1, smtpUserInfo))
                         return false;
 
                     if (start.Count == 2)
                     {
-                        if (!CreatePage(1, start[1], end[1], iaNEW.bmpmain) || !LinkImage(iaNEW, avNEW))
-                            return false;
-                        SendMail smail2 = new SendMail();
-                        if (!smail2.Send(mail2, smtpUserInfo))
+                        if (!SendPage(1, start[1], end[1], iaNEW, avNEW, mail2, smtpUserInfo))
                             return false;
                     }
                 }
                 else
                 {
-                    if (!CreatePage(0, 0, n, ia.bmpmain) || !LinkImage(ia, av))
-                        return false;
-
-                    SendMail smail = new SendMail();
-                    if (!smail.Send(mail1, smtpUserInfo))
+                    if (!SendPage(0, 0, n, ia, av, mail1, smtpUserInfo))
                         return false;
                 }
                 return true;
@@ -100,16 +90,19 @@ namespace KansokuMailSnd1
                 return false;
             }
         }
-        //描いたページの画像をメールに付ける
-        private bool LinkImage(ImageAttachment ia, AlternateView av)
+        //ページを描いて、その画像を付けたメールを送る
+        private bool SendPage(int kikan, int start, int end, ImageAttachment ia, AlternateView av, MailMessage mail, System.Net.NetworkCredential smtpUserInfo)
         {
+            if (!CreatePage(kikan, start, end, ia.bmpmain))
+                return false;
             System.IO.Stream stream = ia.imageStream;
             if (stream == null)
                 return false;
             LinkedResource img = new LinkedResource(stream, ia.type);
             img.ContentId = "myImage";
             av.LinkedResources.Add(img);
-            return true;
+            SendMail smail = new SendMail();
+            return smail.Send(mail, smtpUserInfo);
         }
         private Bitmap GetSendExcelImage(int year, int month, int day)
         {
