@@ -132,8 +132,6 @@ namespace KansokuMailSnd1
 			byte[] btSrc;
 			btSrc = ms.ToArray();
 
-			fs.Close();
-
 			strDecrypt	= System.Text.Encoding.UTF8.GetString(btSrc);
             
 			ms.Close();

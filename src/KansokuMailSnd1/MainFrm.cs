@@ -729,12 +729,11 @@ namespace KansokuMailSnd1
 			// deleted and the send is tried again.
 			try {
 				rtn = mailmanage.Send();
-				WriteHistory(rtn);
 			}
 			catch (Exception){
 				rtn = 111;
-				WriteHistory(rtn);
 			}
+			WriteHistory(rtn);
 
 			//送信動作確定
 			if (rtn == 0) {
